@@ -16,9 +16,11 @@ namespace Fenvavia
         private static ManagementObject Config(string adapterId)
         {
             // Every IP-enabled NIC.
-            foreach (ManagementObject c in new ManagementObjectSearcher(
-                         "SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = TRUE").Get())
-                if (string.Equals((string)c["SettingID"], adapterId, StringComparison.OrdinalIgnoreCase)) return c;
+            using (var searcher = new ManagementObjectSearcher(
+                       "SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = TRUE"))
+            using (ManagementObjectCollection all = searcher.Get())
+                foreach (ManagementObject c in all)
+                    if (string.Equals((string)c["SettingID"], adapterId, StringComparison.OrdinalIgnoreCase)) return c;
             // Also reached when the card exists but has IP turned off, since only IP-enabled cards
             // are searched.
             return null;

@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         // The Win32_NetworkAdapterConfiguration objects, one a card.
         public static readonly List<ManagementObject> NetworkAdapterConfigurations =
@@ -20,12 +20,14 @@ namespace System.Management
 
         public ManagementObjectSearcher(string query) { this.query = query; }
 
-        public IEnumerable<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
             Match where = Regex.Match(query, @"\bWHERE\s+(\w+)\s*=\s*(TRUE|FALSE)\b", RegexOptions.IgnoreCase);
-            return NetworkAdapterConfigurations.Where(o => !where.Success
-                || Equals(o[where.Groups[1].Value], bool.Parse(where.Groups[2].Value))).ToList();
+            return new ManagementObjectCollection(NetworkAdapterConfigurations.Where(o => !where.Success
+                || Equals(o[where.Groups[1].Value], bool.Parse(where.Groups[2].Value))));
         }
+
+        public void Dispose() { }   // nothing to release: the objects are in memory
 
         private static ManagementObject FromCard(NetworkInterface card)
         {
@@ -41,6 +43,13 @@ namespace System.Management
             o["DNSServerSearchOrder"] = p.DnsAddresses.Select(d => d.ToString()).ToArray();
             return o;
         }
+    }
+
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public ManagementObjectCollection(IEnumerable<ManagementObject> objects) : base(objects) { }
+
+        public void Dispose() { }   // nothing to release: the objects are in memory
     }
 
     public class ManagementObject

@@ -101,7 +101,7 @@ namespace Fenvavia
         {
             try
             {
-                NetworkInterface n = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+                NetworkInterface n = NetworkInterface.GetAllNetworkInterfaces()
                     .FirstOrDefault(x => string.Equals(x.Id, adapterId, StringComparison.OrdinalIgnoreCase));
                 // Falls back to the raw id so there is always something to display.
                 return n == null ? adapterId : n.Name;
